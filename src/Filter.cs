@@ -604,9 +604,11 @@ namespace Lorrono.API.Filter
 
             if (m_OOPSrcFile_cstr != IntPtr.Zero)
                 Marshal.FreeHGlobal(m_OOPSrcFile_cstr);
+            m_OOPSrcFile_cstr = IntPtr.Zero;
 
             if (m_extractAPI != null)
                 m_extractAPI.Dispose();
+            m_extractAPI = null;
 
             // An object disposed explicitly is not finalized afterwards, so the finalizer does not
             // repeat the shutdown.
