@@ -100,13 +100,15 @@ static int open_document(FilterContext *ctx, unsigned char *data, size_t size, E
 static int fpOpenDocumentFromFile(FilterContext *ctx, const char *file, ExtractDoc **ppDoc)
 {
     size_t size = 0;
-    return open_document(ctx, file != NULL ? kv_read_file(file, &size) : NULL, size, ppDoc);
+    unsigned char *data = file != NULL ? kv_read_file(file, &size) : NULL;
+    return open_document(ctx, data, size, ppDoc);
 }
 
 static int fpOpenDocumentFromStream(FilterContext *ctx, KVInputStream *input, ExtractDoc **ppDoc)
 {
     size_t size = 0;
-    return open_document(ctx, kv_read_stream(input, &size), size, ppDoc);
+    unsigned char *data = kv_read_stream(input, &size);
+    return open_document(ctx, data, size, ppDoc);
 }
 
 static int fpCloseDocument(ExtractDoc *doc)

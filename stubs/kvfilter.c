@@ -535,13 +535,15 @@ static int summary_of(FilterContext *ctx, unsigned char *data, size_t size, KVSu
 static int KVAPI fpGetOLESummaryInfoFile(FilterContext *ctx, const char *file, KVSummaryInfoEx *out)
 {
     size_t size = 0;
-    return summary_of(ctx, kv_read_file(file, &size), size, out);
+    unsigned char *data = kv_read_file(file, &size);
+    return summary_of(ctx, data, size, out);
 }
 
 static int KVAPI fpGetOLESummaryInfo(FilterContext *ctx, KVInputStream *input, KVSummaryInfoEx *out)
 {
     size_t size = 0;
-    return summary_of(ctx, kv_read_stream(input, &size), size, out);
+    unsigned char *data = kv_read_stream(input, &size);
+    return summary_of(ctx, data, size, out);
 }
 
 static int KVAPI fpFreeOLESummaryInfo(FilterContext *ctx, KVSummaryInfoEx *info)

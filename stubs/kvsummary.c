@@ -109,11 +109,11 @@ static void set_element(KVSumInfoElemEx *e, int index, const GValue *v, int char
     }
     else if (t == GSF_DOCPROP_VECTOR_TYPE)
     {
-        GArray *items = gsf_value_get_docprop_array(v);
+        GValueArray *items = gsf_value_get_docprop_varray(v);
         GString *joined = g_string_new(NULL);
-        for (guint i = 0; items != NULL && i < items->len; i++)
+        for (guint i = 0; items != NULL && i < items->n_values; i++)
         {
-            GValue *item = &g_array_index(items, GValue, i);
+            GValue *item = g_value_array_get_nth(items, i);
             if (G_VALUE_HOLDS_STRING(item) && g_value_get_string(item) != NULL)
                 g_string_append_printf(joined, "%s%s", joined->len > 0 ? " " : "", g_value_get_string(item));
         }
