@@ -80,7 +80,7 @@ static char *find_value(const char *file, const char *section, const char *key)
     return value;
 }
 
-uint32_t GetPrivateProfileStringW(const uint16_t *appName, const uint16_t *keyName, const uint16_t *defaultValue,
+uint32_t GetPrivateProfileString(const uint16_t *appName, const uint16_t *keyName, const uint16_t *defaultValue,
     uint16_t *returned, uint32_t size, const uint16_t *fileName)
 {
     char *section = to_utf8(appName), *key = to_utf8(keyName), *file = to_utf8(fileName);
@@ -106,10 +106,4 @@ uint32_t GetPrivateProfileStringW(const uint16_t *appName, const uint16_t *keyNa
     free(key);
     free(file);
     return count;
-}
-
-uint32_t GetPrivateProfileString(const uint16_t *appName, const uint16_t *keyName, const uint16_t *defaultValue,
-    uint16_t *returned, uint32_t size, const uint16_t *fileName)
-{
-    return GetPrivateProfileStringW(appName, keyName, defaultValue, returned, size, fileName);
 }
