@@ -126,7 +126,7 @@ namespace Lorrono.API.Filter
 
         /// <summary>
         /// Selects the metadata by ids and/or names; with neither, all of it. Unselected elements
-        /// come back invalid.
+        /// come back invalid. The names go as LPStr, which is UTF-8 outside Windows.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate ErrorCode del_fpGetSubFileMetadata(
@@ -134,7 +134,7 @@ namespace Lorrono.API.Filter
             int nIndex,
             int[] pnIds,
             int nIds,
-            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPUTF8Str)]
+            [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)]
             string[] ppcNames,
             int nNames,
             Charset eSrcCharset,
