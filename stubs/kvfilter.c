@@ -31,6 +31,9 @@ enum
 typedef struct { char *pcText; int cbText; } KVFilterOutput;
 typedef struct { int eClass; int eFormat; long lVersion; unsigned long ulAttributes; } DocFormatInfo;
 
+/* A growing byte buffer. */
+typedef struct { char *p; size_t n, cap; } Buf;
+
 /* A stream being filtered: the caller's KVInputStream (copied), its own read offset, and the
  * conversion state that carries over from one chunk to the next. */
 typedef struct
@@ -53,7 +56,7 @@ int kv_fail(FilterContext *ctx, int code)
     return code;
 }
 
-void kv_buf_reserve(Buf *b, size_t extra)
+static void buf_reserve(Buf *b, size_t extra)
 {
     if (b->n + extra > b->cap)
     {
@@ -97,7 +100,7 @@ unsigned char *kv_read_all(Source *src, size_t *size)
     Buf b = { NULL, 0, 0 };
     for (;;)
     {
-        kv_buf_reserve(&b, 65536);
+        buf_reserve(&b, 65536);
         long n = kv_source_read(src, (long)b.n, (unsigned char *)b.p + b.n, 65536);
         if (n < 0)
         {
@@ -239,7 +242,7 @@ static size_t convert(iconv_t cd, const unsigned char *in, size_t len, Buf *out)
     size_t il = len;
     while (il > 0)
     {
-        kv_buf_reserve(out, il * 4 + 16);
+        buf_reserve(out, il * 4 + 16);
         char *op = out->p + out->n;
         size_t ol = out->cap - out->n;
         size_t r = iconv(cd, &ip, &il, &op, &ol);
@@ -264,7 +267,7 @@ char *kv_convert_text(const char *text, size_t len, const char *from, int charse
         convert(cd, (const unsigned char *)text, len, &out);
         iconv_close(cd);
     }
-    kv_buf_reserve(&out, 4);
+    buf_reserve(&out, 4);
     memset(out.p + out.n, 0, 4);    /* ends a UTF-16 string as well as an 8-bit one */
     return out.p;
 }
@@ -337,7 +340,7 @@ static void stream_end(StreamContext *sc)
 
 /* ---------------------------------------------------------------- the interface */
 
-static FilterContext *KVAPI fpInit(void *pMemAllocator, void *pDynLink, const char *keyViewDir, int outputCharSet,
+static FilterContext *fpInit(void *pMemAllocator, void *pDynLink, const char *keyViewDir, int outputCharSet,
     unsigned int flags)
 {
     (void)pMemAllocator;
@@ -352,7 +355,7 @@ static FilterContext *KVAPI fpInit(void *pMemAllocator, void *pDynLink, const ch
 }
 
 /* The stand-in cannot validate a licence, so it refuses every one. */
-static FilterContext *KVAPI fpInitWithLicenseData(void *pMemAllocator, void *pDynLink, const char *keyViewDir,
+static FilterContext *fpInitWithLicenseData(void *pMemAllocator, void *pDynLink, const char *keyViewDir,
     const char *organization, const char *key, int outputCharSet, unsigned int flags)
 {
     (void)pMemAllocator;
@@ -365,7 +368,7 @@ static FilterContext *KVAPI fpInitWithLicenseData(void *pMemAllocator, void *pDy
     return NULL;
 }
 
-static void KVAPI fpShutdown(FilterContext *ctx)
+static void fpShutdown(FilterContext *ctx)
 {
     if (ctx == NULL)
         return;
@@ -386,7 +389,7 @@ static void KVAPI fpShutdown(FilterContext *ctx)
     free(ctx);
 }
 
-static StreamContext *KVAPI fpOpenStream(FilterContext *ctx, KVInputStream *input)
+static StreamContext *fpOpenStream(FilterContext *ctx, KVInputStream *input)
 {
     if (ctx == NULL || input == NULL)
         return NULL;
@@ -403,7 +406,7 @@ static StreamContext *KVAPI fpOpenStream(FilterContext *ctx, KVInputStream *inpu
     return sc;
 }
 
-static int KVAPI fpCloseStream(FilterContext *ctx, StreamContext *sc)
+static int fpCloseStream(FilterContext *ctx, StreamContext *sc)
 {
     (void)ctx;
     if (sc == NULL)
@@ -423,7 +426,7 @@ static int can_filter(FilterContext *ctx, Source *src)
     return is_text_format(docFormat) ? KVERR_Success : kv_fail(ctx, KVERR_FormatNotSupported);
 }
 
-static int KVAPI fpCanFilterFile(FilterContext *ctx, const char *file)
+static int fpCanFilterFile(FilterContext *ctx, const char *file)
 {
     Source src = { open(file, O_RDONLY), NULL };
     int rc = can_filter(ctx, &src);
@@ -432,12 +435,12 @@ static int KVAPI fpCanFilterFile(FilterContext *ctx, const char *file)
     return rc;
 }
 
-static int KVAPI fpCanFilterStream(FilterContext *ctx, StreamContext *sc)
+static int fpCanFilterStream(FilterContext *ctx, StreamContext *sc)
 {
     return can_filter(ctx, &sc->src);
 }
 
-static int KVAPI fpFilterStream(FilterContext *ctx, StreamContext *sc, KVFilterOutput *output, void *pSummaryInfo)
+static int fpFilterStream(FilterContext *ctx, StreamContext *sc, KVFilterOutput *output, void *pSummaryInfo)
 {
     (void)pSummaryInfo;
     Buf out = { NULL, 0, 0 };
@@ -454,7 +457,7 @@ static int KVAPI fpFilterStream(FilterContext *ctx, StreamContext *sc, KVFilterO
     return KVERR_Success;
 }
 
-static int KVAPI fpFilterFile(FilterContext *ctx, const char *inputFile, const char *outputFile, void *pSummaryInfo)
+static int fpFilterFile(FilterContext *ctx, const char *inputFile, const char *outputFile, void *pSummaryInfo)
 {
     (void)pSummaryInfo;
     StreamContext sc;
@@ -496,7 +499,7 @@ static int get_doc_info(Source *src, DocFormatInfo *info)
     return docClass > 0;
 }
 
-static int KVAPI fpGetDocInfoFile(FilterContext *ctx, const char *file, DocFormatInfo *info)
+static int fpGetDocInfoFile(FilterContext *ctx, const char *file, DocFormatInfo *info)
 {
     (void)ctx;
     Source src = { open(file, O_RDONLY), NULL };
@@ -506,7 +509,7 @@ static int KVAPI fpGetDocInfoFile(FilterContext *ctx, const char *file, DocForma
     return ok;
 }
 
-static int KVAPI fpGetDocInfoStream(FilterContext *ctx, KVInputStream *input, DocFormatInfo *info)
+static int fpGetDocInfoStream(FilterContext *ctx, KVInputStream *input, DocFormatInfo *info)
 {
     (void)ctx;
     Source src = { -1, input };
@@ -532,39 +535,39 @@ static int summary_of(FilterContext *ctx, unsigned char *data, size_t size, KVSu
     return rc;
 }
 
-static int KVAPI fpGetOLESummaryInfoFile(FilterContext *ctx, const char *file, KVSummaryInfoEx *out)
+static int fpGetOLESummaryInfoFile(FilterContext *ctx, const char *file, KVSummaryInfoEx *out)
 {
     size_t size = 0;
     unsigned char *data = kv_read_file(file, &size);
     return summary_of(ctx, data, size, out);
 }
 
-static int KVAPI fpGetOLESummaryInfo(FilterContext *ctx, KVInputStream *input, KVSummaryInfoEx *out)
+static int fpGetOLESummaryInfo(FilterContext *ctx, KVInputStream *input, KVSummaryInfoEx *out)
 {
     size_t size = 0;
     unsigned char *data = kv_read_stream(input, &size);
     return summary_of(ctx, data, size, out);
 }
 
-static int KVAPI fpFreeOLESummaryInfo(FilterContext *ctx, KVSummaryInfoEx *info)
+static int fpFreeOLESummaryInfo(FilterContext *ctx, KVSummaryInfoEx *info)
 {
     (void)ctx;
     kv_summary_free(info);
     return 1;
 }
 
-static int KVAPI fpGetTrgCharSet(FilterContext *ctx)
+static int fpGetTrgCharSet(FilterContext *ctx)
 {
     return ctx->trgCharset;
 }
 
-static int KVAPI fpSetTimeout(FilterContext *ctx, long timeout)
+static int fpSetTimeout(FilterContext *ctx, long timeout)
 {
     ctx->timeout = timeout;
     return 1;
 }
 
-static int KVAPI fpSetSrcCharSet(FilterContext *ctx, int charset)
+static int fpSetSrcCharSet(FilterContext *ctx, int charset)
 {
     if (charset < KVCS_UNKNOWN || charset > KVCS_8859_1)
         return 0;
@@ -572,7 +575,7 @@ static int KVAPI fpSetSrcCharSet(FilterContext *ctx, int charset)
     return 1;
 }
 
-static int KVAPI fpGetKvErrorCodeEx(FilterContext *ctx)
+static int fpGetKvErrorCodeEx(FilterContext *ctx)
 {
     return ctx->lastError;
 }
@@ -582,7 +585,7 @@ static char *copy_string(const char *s)
     return strdup(s != NULL ? s : "");
 }
 
-static int KVAPI fpFilterConfig(FilterContext *ctx, int type, int value, void *p)
+static int fpFilterConfig(FilterContext *ctx, int type, int value, void *p)
 {
     struct stat st;
     switch (type)
@@ -632,13 +635,13 @@ static int KVAPI fpFilterConfig(FilterContext *ctx, int type, int value, void *p
 }
 
 /* The stand-in runs in process, so there is no server to refresh. */
-static int KVAPI fpRefreshFilterKVOOP(FilterContext *ctx)
+static int fpRefreshFilterKVOOP(FilterContext *ctx)
 {
     (void)ctx;
     return KVERR_Success;
 }
 
-int KVAPI KV_GetFilterInterfaceEx(void **table, int revision)
+int KV_GetFilterInterfaceEx(void **table, int revision)
 {
     if (table == NULL || revision != KVFLTINTERFACE_REVISION)
         return KVERR_General;

@@ -11,8 +11,6 @@
 #include <stddef.h>
 #include <stdint.h>
 
-#define KVAPI
-
 /* ErrorCode */
 enum
 {
@@ -73,9 +71,6 @@ typedef struct FilterContext
 /* An input: a file descriptor, or a caller's KVInputStream when in is set. */
 typedef struct { int fd; KVInputStream *in; } Source;
 
-/* A growing byte buffer. */
-typedef struct { char *p; size_t n, cap; } Buf;
-
 int kv_fail(FilterContext *ctx, int code);
 long kv_source_read(Source *src, long offset, unsigned char *buf, long size);
 unsigned char *kv_read_all(Source *src, size_t *size);
@@ -84,7 +79,6 @@ unsigned char *kv_read_stream(KVInputStream *in, size_t *size);
 void kv_detect(const unsigned char *head, long n, int *docClass, int *docFormat);
 const char *kv_iconv_name(int charset, int bigEndian);
 char *kv_convert_text(const char *text, size_t len, const char *from, int charset, int bigEndian);
-void kv_buf_reserve(Buf *b, size_t extra);
 int64_t kv_unix_to_filetime(int64_t seconds);
 
 /* libgsf parts (kvsummary.c, kvextract.c) and the exempi part (kvxmp.c) */
