@@ -43,6 +43,7 @@ typedef struct
     long offset;
     int started;
     iconv_t cd;
+    const char *from;
     unsigned char carry[16];
     size_t nCarry;
 } StreamContext;
@@ -235,9 +236,10 @@ static iconv_t open_to(int charset, int bigEndian, const char *from)
 }
 
 /* Converts what it can; returns how many bytes at the end form an incomplete sequence. An
- * invalid byte is skipped. */
-static size_t convert(iconv_t cd, const unsigned char *in, size_t len, Buf *out)
+ * invalid code unit of the source charset is skipped. */
+static size_t convert(iconv_t cd, const char *from, const unsigned char *in, size_t len, Buf *out)
 {
+    size_t unit = strncmp(from, "UTF-16", 6) == 0 ? 2 : 1;
     char *ip = (char *)in;
     size_t il = len;
     while (il > 0)
@@ -251,8 +253,8 @@ static size_t convert(iconv_t cd, const unsigned char *in, size_t len, Buf *out)
             break;
         if (errno == EILSEQ)
         {
-            ip++;
-            il--;
+            ip += unit;
+            il -= unit;
         }
     }
     return il;
@@ -264,7 +266,7 @@ char *kv_convert_text(const char *text, size_t len, const char *from, int charse
     iconv_t cd = open_to(charset, bigEndian, from);
     if (cd != (iconv_t)-1)
     {
-        convert(cd, (const unsigned char *)text, len, &out);
+        convert(cd, from, (const unsigned char *)text, len, &out);
         iconv_close(cd);
     }
     buf_reserve(&out, 4);
@@ -295,6 +297,7 @@ static int stream_start(FilterContext *ctx, StreamContext *sc)
     else if (ctx->srcCharset == KVCS_UNICODE || ctx->srcCharset == KVCS_UTF16)
         from = "UTF-16LE";
 
+    sc->from = from;
     sc->cd = open_to(ctx->trgCharset, 0, from);
     if (sc->cd == (iconv_t)-1)
         return kv_fail(ctx, KVERR_General);
@@ -322,7 +325,7 @@ static int stream_next(FilterContext *ctx, StreamContext *sc, Buf *out)
         if (n == 0)
             break;
         sc->offset += n;
-        size_t left = convert(sc->cd, in, sc->nCarry + n, out);
+        size_t left = convert(sc->cd, sc->from, in, sc->nCarry + n, out);
         if (left > sizeof sc->carry)
             left = 0;
         memmove(sc->carry, in + sc->nCarry + n - left, left);

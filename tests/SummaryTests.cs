@@ -43,6 +43,10 @@ namespace Lorrono.API.Filter.Tests
                 Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30, DateTimeKind.Utc).ToFileTimeUtc(), BitConverter.ToInt64(created.DataByteArray));
                 Assert.DoesNotContain(elements, e => e.ElementName == "Subject");
             }
+
+            List<SummaryInfoElement> ole = filter.GetSummaryInfo(m_folder.Write("report.doc", Documents.OleSummary()));
+            Assert.Equal("90 Minutes", Element(ole, "EditTime").Data);
+            Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30, DateTimeKind.Utc).ToFileTimeUtc(), BitConverter.ToInt64(Element(ole, "Create_DTM").DataByteArray));
         }
 
         [Fact]
