@@ -66,12 +66,21 @@ namespace Lorrono.API.Filter.Tests
             w.Write(new byte[10]);
             w.Write(1); w.Write(1); w.Write(0); w.Write(4096); w.Write(-2); w.Write(0); w.Write(-2); w.Write(0);
             w.Write(0);
-            for (int i = 1; i < 109; i++) w.Write(-1);
+            for (int i = 1; i < 109; i++)
+            {
+                w.Write(-1);
+            }
 
             w.Write(-3); w.Write(-2);
-            for (int i = 2; i < 9; i++) w.Write(i + 1);
+            for (int i = 2; i < 9; i++)
+            {
+                w.Write(i + 1);
+            }
             w.Write(-2);
-            for (int i = 10; i < 128; i++) w.Write(-1);
+            for (int i = 10; i < 128; i++)
+            {
+                w.Write(-1);
+            }
 
             DirectoryEntry(w, "Root Entry", 5, 1, -2, 0);
             DirectoryEntry(w, "\u0005SummaryInformation", 2, -1, 2, 4096);
