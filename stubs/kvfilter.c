@@ -138,7 +138,7 @@ unsigned char *kv_read_stream(KVInputStream *in, size_t *size)
 
 int64_t kv_unix_to_filetime(int64_t seconds)
 {
-    return (seconds + 11644473600LL) * 10000000LL;
+    return (seconds + KV_SECONDS_1601_TO_1970) * 10000000LL;
 }
 
 /* ---------------------------------------------------------------- format detection */

@@ -79,6 +79,8 @@ unsigned char *kv_read_stream(KVInputStream *in, size_t *size);
 void kv_detect(const unsigned char *head, long n, int *docClass, int *docFormat);
 const char *kv_iconv_name(int charset, int bigEndian);
 char *kv_convert_text(const char *text, size_t len, const char *from, int charset, int bigEndian);
+/* Seconds from 1601 (where a FILETIME counts from) to 1970 (Unix time). */
+#define KV_SECONDS_1601_TO_1970 11644473600LL
 int64_t kv_unix_to_filetime(int64_t seconds);
 
 /* libgsf parts (kvsummary.c, kvextract.c) and the exempi part (kvxmp.c) */

@@ -107,7 +107,7 @@ static void set_element(KVSumInfoElemEx *e, int index, const GValue *v, int char
          * so the 1601-to-1970 offset is put back, modulo 2^32. */
         const GsfTimestamp *ts = g_value_get_boxed(v);
         if (ts != NULL)
-            set_filetime(e, index == EDIT_TIME ? (int64_t)(guint32)(ts->timet + 11644473600LL) * 10000000LL : kv_unix_to_filetime(ts->timet));
+            set_filetime(e, index == EDIT_TIME ? (int64_t)(guint32)(ts->timet + KV_SECONDS_1601_TO_1970) * 10000000LL : kv_unix_to_filetime(ts->timet));
     }
     else if (t == GSF_DOCPROP_VECTOR_TYPE)
     {
