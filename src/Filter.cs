@@ -372,12 +372,13 @@ namespace Lorrono.API.Filter
         );
 
         /// <summary>
-        /// The native timeout is a long; the TimeOut setter widens its uint into it.
+        /// The native timeout is a C long, 32 bits on Windows and in 32-bit processes; CLong takes
+        /// its size on each platform, and the TimeOut setter converts its uint into it.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate bool del_fpSetTimeout(
             HandleRef pContext,     /* <- Filter Context                */
-            long lTimeout         /* <- Timeout Setting               */
+            CLong lTimeout         /* <- Timeout Setting               */
             );
 
         /// <summary>
@@ -592,6 +593,9 @@ namespace Lorrono.API.Filter
             // Both input streams are closed before the shutdown, because fpCloseStream needs the
             // filter context that fpShutdown destroys.
             CloseInputStream(ref m_inputStreamChunkCtx, ref m_inputStreamChunkKey);
+            if (m_inputStreamChunk != null)
+                m_inputStreamChunk.Close();
+            m_inputStreamChunk = null;
 
             // close filter session
             if (m_filterCtx.Handle != IntPtr.Zero)
@@ -693,6 +697,9 @@ namespace Lorrono.API.Filter
             // Both stream contexts are closed before the input is switched, so no engine stream
             // keeps reading the previous source.
             CloseInputStream(ref m_inputStreamChunkCtx, ref m_inputStreamChunkKey);
+            if (m_inputStreamChunk != null)
+                m_inputStreamChunk.Close();
+            m_inputStreamChunk = null;
 
             //setup local members from input data stream
             m_inputStream = input;
@@ -714,6 +721,9 @@ namespace Lorrono.API.Filter
             //close input data streams
             CloseInputStream(ref m_inputStreamCtx, ref m_inStreamKey);
             CloseInputStream(ref m_inputStreamChunkCtx, ref m_inputStreamChunkKey);
+            if (m_inputStreamChunk != null)
+                m_inputStreamChunk.Close();
+            m_inputStreamChunk = null;
 
             //setup local members from inFile
             m_inputStream = null;
@@ -2443,8 +2453,8 @@ namespace Lorrono.API.Filter
                 InitFilterSession();
                 if (m_filterCtx.Handle != IntPtr.Zero)
                 {
-                    // The 32-bit value is widened to the native long parameter.
-                    if (!m_KVFltInterfaceEx.fpSetTimeout(m_filterCtx, value))
+                    // The 32-bit value is converted to the native long parameter.
+                    if (!m_KVFltInterfaceEx.fpSetTimeout(m_filterCtx, new CLong((nint)value)))
                     {
                         throw new FilterException("TimeOut Error: fpSetTimeout failed.");
                     }

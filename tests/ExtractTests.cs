@@ -110,6 +110,11 @@ namespace Lorrono.API.Filter.Tests
             Assert.Throws<FilterException>(() => filter.ExtractGetMainFileInfo(id));
             long next = filter.ExtractOpenDocumentEx(new MemoryStream(m_zip), null);
             Assert.Equal(3, filter.ExtractGetMainFileInfo(next).NumSubFiles);
+
+            // An extract failure is reported through the new session, not one it left behind.
+            filter.SetInputSource(new MemoryStream(m_zip));
+            Assert.Throws<FilterException>(() => filter.FilterTo(new MemoryStream()));
+            Assert.Equal(ErrorCode.KVERR_General, Assert.Throws<FilterException>(() => filter.ExtractGetSubFileInfo(next, 3)).ErrorCode);
         }
     }
 }

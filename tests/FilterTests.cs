@@ -84,6 +84,15 @@ namespace Lorrono.API.Filter.Tests
                 Assert.True(chunks.Count > 1);
                 Assert.Equal(text, Encoding.UTF8.GetString(chunks.SelectMany(c => c).ToArray()));
             }
+
+            // A file left midway is released when the input changes or the filter is disposed.
+            foreach (Action release in new Action[] { () => filter.SetInputSource(input), filter.Dispose })
+            {
+                filter.SetInputSource(input);
+                Assert.NotNull(filter.DoFilterChunk());
+                release();
+                File.Open(input, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
         }
 
         [Fact]
