@@ -809,7 +809,7 @@ namespace Lorrono.API.Filter
                     // the file is therefore wrapped in a FileStream and filtered in stream mode
                     // for the duration of this call.
                     inputStreamForFile = new FileStream(m_inputFile, FileMode.Open, FileAccess.Read);
-                    SetInputSource((Stream)inputStreamForFile);
+                    SetInputSource(inputStreamForFile);
 
                     FilterInputStream(null, output, KVFilterMode.STREAM);
                 }
@@ -1580,7 +1580,7 @@ namespace Lorrono.API.Filter
             // below is not reached on this path.
             if (eResult != ErrorCode.KVERR_Success)
             {
-                bool fResult = m_KVFltInterfaceEx.fpFreeXmpInfo(m_filterCtx, xmpInfo);
+                m_KVFltInterfaceEx.fpFreeXmpInfo(m_filterCtx, xmpInfo);
 
                 eResult = (ErrorCode)HandleKVErrorCode((int)eResult);
 
@@ -1615,7 +1615,7 @@ namespace Lorrono.API.Filter
 
 
                 ret = new XMPInfo(xmpInfo.bIsLittleEndian, xmpInfo.encoding, encoding, xPacketBuffer);
-                for (long i = 0; i < (long)xmpInfo.nNoOfElements; ++i)
+                for (long i = 0; i < xmpInfo.nNoOfElements; ++i)
                 {
                     KVXmpInfoElem elem = new KVXmpInfoElem();
                     // The elements use the same back-to-back layout as the summary elements:
@@ -2719,7 +2719,7 @@ namespace Lorrono.API.Filter
 
             // The int id is widened to long. The meta config stored by SetMetaConfig is passed on
             // every call.
-            return m_extractAPI.ExtractGetSubFileMetadata((long)docContextID, sIndex, m_metaConfig);
+            return m_extractAPI.ExtractGetSubFileMetadata(docContextID, sIndex, m_metaConfig);
         }
 
         /// <summary>
@@ -2746,7 +2746,7 @@ namespace Lorrono.API.Filter
             InitFilterSession();
             InitExtractAPI();
 
-            return m_extractAPI.ExtractGetSubFileMetadata((long)docContextID, sIndex, metadataID, m_metaConfig);
+            return m_extractAPI.ExtractGetSubFileMetadata(docContextID, sIndex, metadataID, m_metaConfig);
         }
 
         /// <summary>
@@ -2773,7 +2773,7 @@ namespace Lorrono.API.Filter
             InitFilterSession();
             InitExtractAPI();
 
-            return m_extractAPI.ExtractGetSubFileMetadata((long)docContextID, sIndex, metaDataName, m_metaConfig);
+            return m_extractAPI.ExtractGetSubFileMetadata(docContextID, sIndex, metaDataName, m_metaConfig);
         }
 
         /// <summary>
@@ -2800,7 +2800,7 @@ namespace Lorrono.API.Filter
             InitFilterSession();
             InitExtractAPI();
 
-            return m_extractAPI.ExtractGetSubFileMetadata((long)docContextID, sIndex, metadataID, metaDataName, m_metaConfig);
+            return m_extractAPI.ExtractGetSubFileMetadata(docContextID, sIndex, metadataID, metaDataName, m_metaConfig);
         }
         #endregion
 
@@ -2968,7 +2968,7 @@ namespace Lorrono.API.Filter
                     // be closed while the session is still open.
                     fClose = m_KVFltInterfaceEx.fpCloseStream(m_filterCtx, inputStreamCtx);
                     // this can go away, no more live streams
-                    m_streamIO.KVStreamFree((int)inputStreamKey);
+                    m_streamIO.KVStreamFree(inputStreamKey);
                 }
                 finally
                 {
