@@ -966,9 +966,7 @@ namespace Lorrono.API.Filter
         /// </returns>
         public bool CanFilter()
         {
-            ErrorCode result = CanFilterEx();
-
-            return result == ErrorCode.KVERR_Success;
+            return CanFilterEx() == ErrorCode.KVERR_Success;
         }
 
         /// <summary>
@@ -1297,7 +1295,7 @@ namespace Lorrono.API.Filter
 
                     var elem = new SummaryInfoElement();
 
-                    elem.IsValid = (currElem.isValid != 0) ? true : false;
+                    elem.IsValid = currElem.isValid != 0;
                     elem.SumInfoType = currElem.type;
                     elem.ElementName = currElem.pcType;
 
@@ -1403,8 +1401,7 @@ namespace Lorrono.API.Filter
                             {
                                 // Booleans are carried in the pointer value itself; any nonzero
                                 // value gives "1".
-                                bool data = (currElem.data != IntPtr.Zero) ? true : false;
-                                elem.Data = (data) ? "1" : "0";
+                                elem.Data = (currElem.data != IntPtr.Zero) ? "1" : "0";
                                 break;
                             }
                         case 6: // KVOLETYPE_BINARY
@@ -2372,8 +2369,7 @@ namespace Lorrono.API.Filter
                 // A null value leaves the source charset untouched and does not start the session.
                 if (value != null)
                 {
-                    Charset eCharSet = FilterUtil.GetCharset(value);
-                    SourceCharSetEN = eCharSet;
+                    SourceCharSetEN = FilterUtil.GetCharset(value);
                 }
             }
         }
