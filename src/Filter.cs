@@ -1125,7 +1125,7 @@ namespace Lorrono.API.Filter
             if (fSuccess == false)
             {
                 ErrorCode error = ErrorCode.KVERR_General;
-                if ((int)docInfo.DocumentClassEN != 0)
+                if (docInfo.DocumentClassEN != DocClass.AutoDetNoFormat)
                 {
                     if (docInfo.DocumentClassEN == DocClass.AutoDetFail)
                     {
@@ -2876,7 +2876,7 @@ namespace Lorrono.API.Filter
             // lookup. A raw 6 whose extended code is KVERR_Success stays 6.
             if (Enum.IsDefined(typeof(ErrorCode), ec))
             {
-                if (ec == 6)
+                if (ec == (int)ErrorCode.KVERR_General)
                 {
                     // This reads the extended code from the current session context, so it only
                     // works while the session is still open. Callers convert the code before they
@@ -2889,7 +2889,7 @@ namespace Lorrono.API.Filter
             }
             else
             {
-                ec = 6;
+                ec = (int)ErrorCode.KVERR_General;
             }
 
             return ec;
@@ -2977,7 +2977,7 @@ namespace Lorrono.API.Filter
 
             if (fClose == false)
             {
-                throw new FilterException("Filter Error: CloseInputFile return error number " + 6 + " . "
+                throw new FilterException("Filter Error: CloseInputFile return error number " + (int)ErrorCode.KVERR_General + " . "
                 + "Detail Information: fpCloseStream failed. " + ErrorCode.KVERR_General, ErrorCode.KVERR_General);
             }
         }
@@ -3172,7 +3172,7 @@ namespace Lorrono.API.Filter
                 xmlConfigInfo.DocFormat = FilterUtil.GetDocFormat(returnValue.ToString());
                 // Only the six XML formats listed here are kept. Any other nonzero format becomes
                 // Unknown_Fmt; zero is left as it is.
-                if (((int)xmlConfigInfo.DocFormat != 0)
+                if ((xmlConfigInfo.DocFormat != DocFormat.Unknown_Fmt)
                     && ((xmlConfigInfo.DocFormat != DocFormat.MS_Word_XML_Fmt))
                     && ((xmlConfigInfo.DocFormat != DocFormat.MS_Excel_XML_Fmt))
                     && ((xmlConfigInfo.DocFormat != DocFormat.MS_Visio_XML_Fmt))
