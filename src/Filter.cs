@@ -3104,36 +3104,30 @@ namespace Lorrono.API.Filter
                 return null;
 
             byte[] buff = null;
+            KVFilterOutput chunk = new KVFilterOutput();
+            ErrorCode eResult = m_KVFltInterfaceEx.fpFilterStream(m_filterCtx, inputStreamCtx, chunk, IntPtr.Zero);
+            if (eResult != ErrorCode.KVERR_Success)
+            {
+                eResult = (ErrorCode)HandleKVErrorCode((int)eResult);
+                throw new FilterException("Filter Error: FilterInputToChunk return error number " + (int)eResult + " . "
+                + "Detail Information: fpFilterStream failed. " + eResult, eResult);
+            }
+
+            // convert filter output into .NET buffer
             try
             {
-                KVFilterOutput chunk = new KVFilterOutput();
-                ErrorCode eResult = m_KVFltInterfaceEx.fpFilterStream(m_filterCtx, inputStreamCtx, chunk, IntPtr.Zero);
-                if (eResult != ErrorCode.KVERR_Success)
+                // A null pointer or a zero length produces a null return, which DoFilterChunk
+                // treats as the end of the text.
+                if (chunk.pcText != IntPtr.Zero && chunk.cbText > 0)
                 {
-                    eResult = (ErrorCode)HandleKVErrorCode((int)eResult);
-                    throw new FilterException("Filter Error: FilterInputToChunk return error number " + (int)eResult + " . "
-                    + "Detail Information: fpFilterStream failed. " + eResult, eResult);
-                }
-
-                // convert filter output into .NET buffer
-                try
-                {
-                    // A null pointer or a zero length produces a null return, which DoFilterChunk
-                    // treats as the end of the text.
-                    if (chunk.pcText != IntPtr.Zero && chunk.cbText > 0)
-                    {
-                        buff = new Byte[chunk.cbText];
-                        Marshal.Copy(chunk.pcText, buff, 0, chunk.cbText);
-                    }
-                }
-                finally
-                {
-                    // The engine's buffer is released after the copy, also when the copy throws.
-                    FilterFreeMemory(chunk.pcText);
+                    buff = new Byte[chunk.cbText];
+                    Marshal.Copy(chunk.pcText, buff, 0, chunk.cbText);
                 }
             }
             finally
             {
+                // The engine's buffer is released after the copy, also when the copy throws.
+                FilterFreeMemory(chunk.pcText);
             }
 
             return buff;
